@@ -42,7 +42,7 @@ namespace HttpRequestTest
                 //构建URL
                 String postUrl = serviceUrl + "/vision/RMIServlet";
                 //构建参数体
-                String postContent = "className=" + serviceName + "&methodName=" + methodName + "&params=" + paramInfo;
+                String postContent = "className=" + serviceName + "&methodName=" + methodName + "&params=" + System.Web.HttpUtility.UrlEncode(paramInfo, Encoding.GetEncoding(RemoteInvoker.encode));
                 //将参数转换为字节码
                 byte[] Post_Data = Encoding.GetEncoding(RemoteInvoker.encode).GetBytes(postContent);
                 //创建请求request对象

@@ -76,10 +76,10 @@ JsonNode Call(HttpContext ctx, string method, JsonArray args)
 app.MapPost("/{app}/vision/RMIServlet", async (HttpContext ctx) =>
 {
     using var reader = new StreamReader(ctx.Request.Body, encoding);
-    // The client joins className, methodName and params in that order and does not URL-encode
-    // params, so everything after "params=" is the JSON array of arguments.
-    var form = (await reader.ReadToEndAsync()).Split('&', 3).Select(pair => pair.Split('=', 2))
-        .ToDictionary(pair => pair[0], pair => pair.Length > 1 ? pair[1] : "");
+    // The client posts className, methodName and params, the JSON array of arguments, as a
+    // URL-encoded form in the same encoding.
+    var form = (await reader.ReadToEndAsync()).Split('&').Select(pair => pair.Split('=', 2))
+        .ToDictionary(pair => pair[0], pair => pair.Length > 1 ? System.Web.HttpUtility.UrlDecode(pair[1], encoding) : "");
     JsonObject answer;
     try
     {
