@@ -71,9 +71,12 @@ namespace HttpRequestTest
               bool allowEmpty = true;
               //执行操作
               JObject resultInfo = (JObject)RemoteInvoker.invokeMethod(myCookieContainer,serviceUrl,"BusinessViewService","openLoadDataView",new Object[]{resId, paramsInfo, pageSize, allowEmpty}); 
+              if(resultInfo == null)
+              {
+                  MessageBox.Show("打开失败");
+                  return;
+              }
 
-              // A failed open returns null, and indexing null throws here; the button has no
-              // handler for that.
               String clientId = (String)resultInfo["clientId"];
               int totalRowCount = (int)resultInfo["totalRowCount"];
               JArray fieldNames = (JArray)(resultInfo["fieldNames"]);
@@ -88,24 +91,35 @@ namespace HttpRequestTest
               // Ceiling division: 5 rows at page size 2 give 2 + 1 = 3 pages; 4 rows give exactly
               // 2. Zero rows give zero pages, so no loadViewData call is made.
               int pageCount = totalRowCount / pageSize + (totalRowCount % pageSize == 0 ? 0 : 1);
-              for (int i = 0; i < pageCount; i++) {
-                  //加载数据
-                 JArray dataRows =  (JArray)RemoteInvoker.invokeMethod(myCookieContainer,serviceUrl,"BusinessViewService","loadViewData",new object[]{clientId, i});
-                 // Pages are requested by zero-based index with the clientId from
-                 // openLoadDataView, so the handle must stay open until the loop ends.
-                 for (int j = 0; j < dataRows.Count; j++) {
-                     String row = "";
-                     JArray cells = (JArray)dataRows[j];
-                     for (int k = 0; k < cells.Count; k++) {
-                         // The cast to String assumes every cell is a JSON string or null; any
-                         // other token type throws here.
-                         row += (String)cells[k] + "" + "\t";
-                     };                    
-                     textBox1.AppendText(row + "\n");
-                 };  
-              };
-              //关闭数据加载句柄
-              RemoteInvoker.invokeMethod(myCookieContainer,serviceUrl,"BusinessViewService","closeLoadDataView",new object[]{clientId});
+              try
+              {
+                  for (int i = 0; i < pageCount; i++) {
+                      //加载数据
+                     JArray dataRows =  (JArray)RemoteInvoker.invokeMethod(myCookieContainer,serviceUrl,"BusinessViewService","loadViewData",new object[]{clientId, i});
+                     if(dataRows == null)
+                     {
+                         MessageBox.Show("加载数据失败");
+                         break;
+                     }
+                     // Pages are requested by zero-based index with the clientId from
+                     // openLoadDataView, so the handle must stay open until the loop ends.
+                     for (int j = 0; j < dataRows.Count; j++) {
+                         String row = "";
+                         JArray cells = (JArray)dataRows[j];
+                         for (int k = 0; k < cells.Count; k++) {
+                             // The cast to String assumes every cell is a JSON string or null; any
+                             // other token type throws here.
+                             row += (String)cells[k] + "" + "\t";
+                         };                    
+                         textBox1.AppendText(row + "\n");
+                     };  
+                  };
+              }
+              finally
+              {
+                  //关闭数据加载句柄
+                  RemoteInvoker.invokeMethod(myCookieContainer,serviceUrl,"BusinessViewService","closeLoadDataView",new object[]{clientId});
+              }
              
         }
         void InitializeComponent()
@@ -180,6 +194,11 @@ namespace HttpRequestTest
               String reportId = "I2c94908d162343520116234cb928003d";
               //打开报表
               JObject obj = (JObject)RemoteInvoker.invokeMethod(myCookieContainer,serviceUrl,"ClientReportService","openQuery",new string[]{reportId});
+              if(obj == null)
+              {
+                  MessageBox.Show("打开失败");
+                  return;
+              }
               //报表信息
               JObject reportInfo = (JObject)(obj["reportBean"]);    
               //得到ClientReport对象
@@ -188,12 +207,17 @@ namespace HttpRequestTest
               String url = serviceUrl +"/vision/ExportServlet"+"?delimiter=,&type=EXCEL2007&clientId="+clientId;
               // FileMode.Create truncates any existing file at this path.
               FileStream fs = new FileStream(@"E:\11.xlsx",FileMode.Create,FileAccess.Write);
-              // If the download throws, fs is never closed and the file handle stays open.
-              RemoteInvoker.InvokeBIOfficeDownload(myCookieContainer, url,"post", fs);
-              fs.Close();   
-              // Releases the server-side report held under clientId; it runs only when the
-              // download succeeds.
-              RemoteInvoker.invokeMethod(myCookieContainer,serviceUrl,"ClientReportService","removeFromSession",new string[]{clientId});
+              try
+              {
+                  RemoteInvoker.InvokeBIOfficeDownload(myCookieContainer, url,"post", fs);
+              }
+              finally
+              {
+                  fs.Close();   
+                  // Releases the server-side report held under clientId, whether or not the
+                  // download succeeds.
+                  RemoteInvoker.invokeMethod(myCookieContainer,serviceUrl,"ClientReportService","removeFromSession",new string[]{clientId});
+              }
         }
     }
 }

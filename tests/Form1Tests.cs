@@ -52,6 +52,22 @@ namespace HttpRequestTest.Tests
         }
 
         [Fact]
+        public void FailedOpenShowsAMessageAndDoesNothingElse()
+        {
+            string data = Path.GetFullPath("nothing.json");
+            File.WriteAllText(data, "{ \"account\": { \"user\": \"admin\", \"password\": \"YOUR_PASSWORD\" }, \"views\": {}, \"reports\": {} }");
+            using (new StandIn(data: data))
+            using (var form = new Form1())
+            {
+                form.Show();
+                Assert.Equal(2, Click(form, "开始测试"));
+                Assert.Equal(2, Click(form, "测试下载"));
+                Assert.Empty(Lines(form));
+                Assert.False(File.Exists(Export));
+            }
+        }
+
+        [Fact]
         public void StartTestPagesTheFilteredRowsIntoTheTextBox()
         {
             using (new StandIn())

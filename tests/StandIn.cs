@@ -12,11 +12,11 @@ namespace HttpRequestTest.Tests
     {
         readonly Process process;
 
-        public StandIn(string encoding = "UTF-8")
+        public StandIn(string encoding = "UTF-8", string data = "data.json")
         {
             // The xunit console runs the tests in their output folder, tests/bin/Debug/net48.
             process = Process.Start(new ProcessStartInfo("dotnet",
-                "../../../../stubs/biserver/bin/Debug/net10.0/BiServer.dll --urls http://localhost:8060 --Logging:LogLevel:Default=Warning --encoding " + encoding) { UseShellExecute = false });
+                "../../../../stubs/biserver/bin/Debug/net10.0/BiServer.dll --urls http://localhost:8060 --Logging:LogLevel:Default=Warning --encoding " + encoding + " --data " + data) { UseShellExecute = false });
             for (int tries = 0; ; tries++)
             {
                 try

@@ -1,7 +1,8 @@
 // Stand-in for the BI server that HttpRequestTest signs in to. It serves the two servlets that
 // the client calls, /{app}/vision/RMIServlet and /{app}/vision/ExportServlet, from the account,
-// business view and report in data.json. Start it with --urls http://localhost:8060; the
-// setting --encoding (UTF-8 unless set) decodes the request bodies and encodes the answers.
+// business view and report in data.json, or in the file that the setting --data names. Start it
+// with --urls http://localhost:8060; the setting --encoding (UTF-8 unless set) decodes the request
+// bodies and encodes the answers.
 using System.Collections.Concurrent;
 using System.Text;
 using System.Text.Encodings.Web;
@@ -12,7 +13,7 @@ using ClosedXML.Excel;
 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 var builder = WebApplication.CreateBuilder(args);
 var encoding = Encoding.GetEncoding(builder.Configuration["encoding"] ?? "UTF-8");
-var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, builder.Configuration["data"] ?? "data.json")));
 var jsonOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 // Each signed-in session holds its open views and reports under their clientIds.
 var sessions = new ConcurrentDictionary<string, ConcurrentDictionary<string, object>>();
