@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using HttpRequestTest;
 
 namespace HttpRequestTest
 {
@@ -84,7 +83,7 @@ namespace HttpRequestTest
               for (int i = 0; i < fieldNames.Count; i++) {
                   // Headers and cells are tab-separated and each line ends with "\n", so columns
                   // line up only in a monospaced font.
-                  labels += ((JToken)fieldNames[i]).ToString() + "" + "\t";
+                  labels += fieldNames[i].ToString() + "\t";
               };
               textBox1.AppendText(labels + "\n");
 
@@ -109,7 +108,7 @@ namespace HttpRequestTest
                          for (int k = 0; k < cells.Count; k++) {
                              // The cast to String assumes every cell is a JSON string or null; any
                              // other token type throws here.
-                             row += (String)cells[k] + "" + "\t";
+                             row += (String)cells[k] + "\t";
                          };                    
                          textBox1.AppendText(row + "\n");
                      };  

@@ -36,9 +36,6 @@ namespace HttpRequestTest
             System.Net.HttpWebRequest requestHTML = null;
             try
             {
-                byte[] bytes = Encoding.GetEncoding(RemoteInvoker.encode).GetBytes(paramInfo);
-                String s3 = Encoding.Default.GetString(bytes);
-
                 //构建URL
                 String postUrl = serviceUrl + "/vision/RMIServlet";
                 //构建参数体
