@@ -6,7 +6,7 @@ namespace HttpRequestTest.Tests
 {
     public class RemoteInvokerTests
     {
-        const string ServiceUrl = "http://localhost:8060/smartbi";
+        const string ServiceUrl = "http://localhost:8060/bi";
         const string ViewId = "I2c94907127855da201278df551b62602";
 
         [Fact]
